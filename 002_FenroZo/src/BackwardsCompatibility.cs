@@ -1,0 +1,6 @@
+#region
+
+using Microsoft.Windows.Shell;
+using Newtonsoft.Json;
+
+#endregion
