@@ -1,6 +1,5 @@
 #region
 
-using Microsoft.Windows.Shell;
 using Newtonsoft.Json;
 
 #endregion

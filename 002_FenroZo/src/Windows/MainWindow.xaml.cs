@@ -5,7 +5,6 @@ using FenroZo.Code.DataTypes;
 using FenroZo.Code.DataTypes.Api;
 using FenroZo.Code.Handlers;
 using FenroZo.Code.Helpers;
-using FenroZo.Common;
 using FenroZo.Windows.UserControls;
 using System;
 using System.Diagnostics;

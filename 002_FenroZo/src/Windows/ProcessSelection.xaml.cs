@@ -97,7 +97,7 @@ namespace FenroZo.Windows
 
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
-			var listViewItem = UiHelper.GetVisualParent<DataGridRow>(((Button)sender));
+			var listViewItem = UiHelper.GetVisualParent<Microsoft.Windows.Controls.DataGridRow>(((Button)sender));
 			if (listViewItem != null)
 			{
 				Add((KeyValuePair<string, Proc>)listViewItem.DataContext);

@@ -13,7 +13,8 @@ namespace FenroZo.Code.Helpers
         }
         /// <summary>
         /// The key is the SHA-256 of Configuration.Key, so always 32 bytes (AES-256). PKCS7 pads up
-        /// to the next 16-byte block: 20 bytes give 32, and 16 also give 32.
+        /// to the next 16-byte block: 20 bytes give 32, and 16 also give 32. The IV is fixed, so
+        /// DecryptAES, with an AES object of its own, reads back what was written.
         /// </summary>
         public static byte[] EncryptAES(byte[] data)
         {
@@ -21,6 +22,7 @@ namespace FenroZo.Code.Helpers
             using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
             {
                 aes.Key = Configuration.Key.ToSha256();
+                aes.IV = new byte[16];
                 aes.Mode = CipherMode.CBC;
                 aes.Padding = PaddingMode.PKCS7;
 
@@ -38,6 +40,7 @@ namespace FenroZo.Code.Helpers
         {
             AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.Key = Configuration.Key.ToSha256();
+            aes.IV = new byte[16];
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
 

@@ -8,8 +8,6 @@ using System.Windows.Controls;
 
 using FenroZo.Code.DataTypes;
 using FenroZo.Code.Handlers;
-using FenroZo.Code.MVVM;
-using FenroZo.Windows_EN;
 
 namespace FenroZo.Code.Helpers
 {

@@ -13,7 +13,6 @@ using FenroZo.Code.DataTypes;
 using FenroZo.Code.DataTypes.Api;
 using FenroZo.Code.Handlers;
 using FenroZo.Code.Helpers;
-using FenroZo.Windows.Events;
 using FenroZo.Windows.UserControls.Peaces;
 using LogType = FenroZo.Code.DataTypes.LogType;
 
