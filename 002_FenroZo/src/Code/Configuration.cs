@@ -56,7 +56,20 @@ namespace FenroZo.Code
         public static MachineType MachineType = Environment.Is64BitOperatingSystem ? MachineType.x64 : MachineType.x32;
 
         // Server lists
-        public static List<ServerGroup> Servers = new List<ServerGroup>();
+        // The static list serves when the downloaded one cannot be had; its profiles are embedded
+        public static List<ServerGroup> Servers = new List<ServerGroup>
+        {
+            new ServerGroup
+            {
+                Title = "Standard VPN",
+                Servers = new List<VpnServer>
+                {
+                    new VpnServer("nl", "Netherlands", "nl1_vpn_example", "nl1.vpn.example", ProtocolSupport.TCP | ProtocolSupport.UDP, null, true),
+                    new VpnServer("de", "Germany", "de1_vpn_example", "de1.vpn.example", ProtocolSupport.UDP),
+                    new VpnServer("us", "United States", "us1_vpn_example", "us1.vpn.example", ProtocolSupport.TCP)
+                }
+            }
+        };
         public static List<ServerGroup> ServersDynamic = new List<ServerGroup>();
         public static List<ServerGroup> ServersByCountry = new List<ServerGroup>();
 
