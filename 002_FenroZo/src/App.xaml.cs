@@ -43,6 +43,7 @@ namespace FenroZo
             AdvIniParser.DefineExpectedType<bool>("smartdns", false);
             AdvIniParser.DefineExpectedType<Proc[]>("process", new Proc[0]);
             AdvIniParser.DefineExpectedType<string>("latest_etag", null);
+            AdvIniParser.DefineExpectedType<string>("api", null);
             AdvIniParser.Parse(Configuration.IniFile);
 
             Configuration.NS1 = AdvIniParser.Get<string>("ns1");
@@ -51,6 +52,11 @@ namespace FenroZo
             Configuration.SmartDNS = AdvIniParser.Get<bool>("smartdns");
             Configuration.Proto = AdvIniParser.Get<ProtocolSupport>("proto");
             Configuration.LatestEtagForDynamicConfigs = AdvIniParser.Get<string>("latest_etag");
+            if (AdvIniParser.Get<string>("api") != null)
+            {
+                Configuration.ApiAddress = AdvIniParser.Get<string>("api");
+                Configuration.ConfigZipAddress = Configuration.ApiAddress + "files/zipv2";
+            }
 
             // The uninstall shortcut: no auto-start, no shortcuts, then end
             if (e.Args.Contains("--remove"))

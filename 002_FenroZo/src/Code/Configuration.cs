@@ -88,6 +88,10 @@ namespace FenroZo.Code
         public static string ShortVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(2);
         public static string VersionString = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
+        // The provider's web API and its profile bundle; the settings key "api" points both elsewhere
+        public static string ApiAddress = "https://api.vpn.example/";
+        public static string ConfigZipAddress = "https://api.lorberel.com/files/zipv2";
+
         // Links
         public static string WebsiteLink = "https://www.vpn.example/";
         public static string GetPremiumLink = "https://www.vpn.example/premium?user={0}";

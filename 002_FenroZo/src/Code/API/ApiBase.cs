@@ -51,7 +51,7 @@ namespace FenroZo.Code.API
     {
         public ApiMethod Method;
 
-        protected string Base = "https://api.vpn.example/";
+        protected string Base = Configuration.ApiAddress;
 
         protected string[] Args = new string[] { };
 

@@ -849,7 +849,7 @@ namespace FenroZo.Code.Helpers
                     wc.Proxy = GetEmptyProxy();
                     // The zip is written to the working directory under the Etag name; an Etag
                     // holding quotes or path characters ends up in the file name.
-                    wc.DownloadFile("https://api.lorberel.com/files/zipv2", etag + ".zip");
+                    wc.DownloadFile(Configuration.ConfigZipAddress, etag + ".zip");
                 }
 
                 Log.Add(LogType.Info, "Latest configuration files downloaded successfully!");
@@ -867,7 +867,7 @@ namespace FenroZo.Code.Helpers
             Log.Add(LogType.Info, "Getting latest 'Etag' for configuration files..");
 
             // request for ovpn zip headers
-            var request = HttpWebRequest.Create("https://api.lorberel.com/files/zipv2");
+            var request = HttpWebRequest.Create(Configuration.ConfigZipAddress);
 
             // get header only
             request.Method = "HEAD";
