@@ -116,7 +116,7 @@ namespace FenroZo.Tests
             Assert.Equal(new[] { "at1.vpn.example", "de2.vpn.example", "de1.vpn.example", "se1.vpn.example" }, standard.Select(s => s.Address));
             Assert.Equal(new[] { "at", "de", "de", "se" }, standard.Select(s => s.Code));
             Assert.Equal(new[] { "at1_vpn_example_tcp443", "at1_vpn_example_udp1194" }, standard[0].Configs);
-            Assert.Equal(new[] { Code.DataTypes.ServerSpecial.Orf, Code.DataTypes.ServerSpecial.Netflix }, standard[0].Special);
+            Assert.Equal(new[] { Code.DataTypes.ServerSpecial.Orf, Code.DataTypes.ServerSpecial.Netflix }, standard[0].Special.ToArray());
             Assert.Equal(new[] { "Austria", "Germany", "Sweden" }, Configuration.ServersByCountry.Single().Servers.Select(s => s.Name).OrderBy(n => n));
         }
 
