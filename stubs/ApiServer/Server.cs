@@ -1,7 +1,8 @@
 // Stand-in for the provider's web API, which cannot be had here. An HttpListener on 127.0.0.1
 // answers the requests the client makes, from the data folder beside it: servers.json, news.json,
 // version.txt, smartdns.json and profiles/ (one .ovpn a server domain and protocol). Accounts are
-// only those given to it, and each has no time left unless a test's own call gives it some.
+// only those given to it, trial accounts among them, and each has no time left unless a test's
+// own call gives it some.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +23,7 @@ namespace ApiServer
         private class Account
         {
             public string Password;
+            public bool Trial;
             public int Seconds;
         }
 
@@ -60,11 +62,11 @@ namespace ApiServer
             }
         }
 
-        public void AddAccount(string name, string password)
+        public void AddAccount(string name, string password, bool trial = false)
         {
             lock (Accounts)
             {
-                Accounts[name] = new Account { Password = password };
+                Accounts[name] = new Account { Password = password, Trial = trial };
             }
         }
 
@@ -175,7 +177,7 @@ namespace ApiServer
                     }
                     return new
                     {
-                        trial = false,
+                        trial = Accounts[signedIn.User].Trial,
                         expires = Accounts[signedIn.User].Seconds,
                         devices = new { current = Tokens.Values.Count(t => t.SignedIn && t.User == signedIn.User), max = 5 }
                     };
