@@ -112,7 +112,7 @@ namespace ApiServer
         {
             var request = context.Request;
             var response = context.Response;
-            string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
+            string[] path = request.RawUrl.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
             string route = path[0] + "/" + (path.Length > 1 ? path[1] : "");
             object answer;
             lock (Accounts)
@@ -221,10 +221,17 @@ namespace ApiServer
             {
                 using (var zip = new ZipArchive(memory, ZipArchiveMode.Create))
                 {
-                    foreach (var file in Directory.GetFiles(Path.Combine(Data, "profiles")).OrderBy(f => f))
+                    // Subfolders go in as a folder entry followed by their files, as zip tools write them
+                    string profiles = Path.Combine(Data, "profiles");
+                    foreach (var file in Directory.GetFileSystemEntries(profiles, "*", SearchOption.AllDirectories).OrderBy(f => f))
                     {
-                        var entry = zip.CreateEntry(Path.GetFileName(file));
+                        bool folder = Directory.Exists(file);
+                        var entry = zip.CreateEntry(file.Substring(profiles.Length + 1).Replace(Path.DirectorySeparatorChar, '/') + (folder ? "/" : ""));
                         entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
+                        if (folder)
+                        {
+                            continue;
+                        }
                         using (var stream = entry.Open())
                         {
                             var bytes = File.ReadAllBytes(file);
@@ -237,14 +244,14 @@ namespace ApiServer
         }
 
         /// <summary>
-        /// The provider's rule: SHA-512 of salt and password, then SHA-512 of that hex and the key,
-        /// both as lower-case hex of ASCII text.
+        /// The provider's rule: SHA-512 of salt and password as UTF-8, then SHA-512 of that hex and
+        /// the key, both as lower-case hex.
         /// </summary>
         private static string PasswordHash(string password, string salt, string key)
         {
             using (var sha = SHA512.Create())
             {
-                string first = Hex(sha.ComputeHash(Encoding.ASCII.GetBytes(salt + password)));
+                string first = Hex(sha.ComputeHash(Encoding.UTF8.GetBytes(salt + password)));
                 return Hex(sha.ComputeHash(Encoding.ASCII.GetBytes(first + key)));
             }
         }

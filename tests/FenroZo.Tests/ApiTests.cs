@@ -81,6 +81,13 @@ namespace FenroZo.Tests
 
             Assert.False(ApiBase.Create<UserLoginApi>().GetData<bool>());
             Assert.Null(Login.Token);
+
+            // Accented letters count as themselves: another one is wrong, the right one signs in
+            Api.Server.AddAccount("accented", "café");
+            SignInAs("accented", "cafè");
+            Assert.False(ApiBase.Create<UserLoginApi>().GetData<bool>());
+            SignInAs("accented", "café");
+            Assert.True(ApiBase.Create<UserLoginApi>().GetData<bool>());
         }
 
         [Fact]
@@ -118,6 +125,13 @@ namespace FenroZo.Tests
             Assert.Equal(new[] { "at1_vpn_example_tcp443", "at1_vpn_example_udp1194" }, standard[0].Configs);
             Assert.Equal(new[] { Code.DataTypes.ServerSpecial.Orf, Code.DataTypes.ServerSpecial.Netflix }, standard[0].Special.ToArray());
             Assert.Equal(new[] { "Austria", "Germany", "Sweden" }, Configuration.ServersByCountry.Single().Servers.Select(s => s.Name).OrderBy(n => n));
+
+            // A newer bundle, with a folder entry, is downloaded and unpacked whole before its ETag
+            // is kept (the ini write that follows needs WPF types)
+            Configuration.LatestEtagForDynamicConfigs = "older";
+            Record.Exception(() => DynamicServerManager.DynamicServerManagerInit());
+            Assert.Equal(Api.Server.ETag, Configuration.LatestEtagForDynamicConfigs);
+            Assert.True(File.Exists(Path.Combine(Configuration.OpenVPNConfigDynamic, "retired", "pl1_vpn_example_udp1194.ovpn")));
         }
 
         [Fact]

@@ -90,8 +90,8 @@ namespace FenroZo.Code
         public static byte[] ToSha256(this byte[] bytes)
         {
             // The result is always 32 bytes, whatever the input length.
-            SHA256 sha256Hasher = SHA256.Create();
-            return sha256Hasher.ComputeHash(bytes);
+            using (SHA256 sha256Hasher = SHA256.Create())
+                return sha256Hasher.ComputeHash(bytes);
         }
         #endregion
 

@@ -282,22 +282,24 @@ namespace FenroZo.Windows
 				VpnServer Proxy;
 				if (Configuration.ServersDynamic.Count == 0)
 				{
-					// First() throws when no server has the saved address. This block is not
-					// inside a try, so a stale "proxy" setting makes OnLoaded throw before the
-					// login or auto-connect screen is chosen.
-					Proxy = (from c in Configuration.Servers.SelectMany(c => c.Servers) where c.Address == AdvIniParser.Get<string>("proxy") select c).First();
+					// A saved address that no server has any more gives null, and no proxy is
+					// set.
+					Proxy = (from c in Configuration.Servers.SelectMany(c => c.Servers) where c.Address == AdvIniParser.Get<string>("proxy") select c).FirstOrDefault();
 				}
 				else
 				{
 					// The dynamic list is used whenever it has any entries, so only that list is
 					// searched then, not the static Configuration.Servers.
-					Proxy = (from c in Configuration.ServersDynamic.SelectMany(c => c.Servers) where c.Address == AdvIniParser.Get<string>("proxy") select c).First();
+					Proxy = (from c in Configuration.ServersDynamic.SelectMany(c => c.Servers) where c.Address == AdvIniParser.Get<string>("proxy") select c).FirstOrDefault();
 				}
 
 				// The proxy always uses port 80 over http, whatever port the VPN server uses.
 				// Every later web request then goes through this WebProxy.
-				WebProxy WebPx = new WebProxy(string.Format(@"http://{0}:{1}/", Proxy.Address, 80));
-				Configuration.WebProxy = WebPx;
+				if (Proxy != null)
+				{
+					WebProxy WebPx = new WebProxy(string.Format(@"http://{0}:{1}/", Proxy.Address, 80));
+					Configuration.WebProxy = WebPx;
+				}
 			}
 
 			if (!string.IsNullOrEmpty(AdvIniParser.Get<string>("autoconnect")) &&

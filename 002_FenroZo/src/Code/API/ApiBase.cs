@@ -161,7 +161,7 @@ namespace FenroZo.Code.API
                 if(Method == ApiMethod.Post)
                 {
                     Request.Method = "POST";
-                    Request.ContentLength = PostData.Length;
+                    Request.ContentLength = System.Text.Encoding.UTF8.GetByteCount(PostData);
                     Request.ContentType = "application/x-www-form-urlencoded";
                     var oStream = Request.GetRequestStream();
                     var requestBody = System.Text.Encoding.UTF8.GetBytes(PostData);
@@ -174,6 +174,8 @@ namespace FenroZo.Code.API
                 var Stream = Response.GetResponseStream();
                 var Reader = new StreamReader(Stream);
                 var Content = Reader.ReadToEnd();
+                // Closing the reader closes the stream and the response with it.
+                Reader.Close();
 
                 // "*null*" is also logged whenever logData is false, so bodies of unlogged calls
                 // never reach the log.
@@ -231,7 +233,7 @@ namespace FenroZo.Code.API
 
         protected string Query()
         {
-            return string.Format(Configuration.Locale, Request, this.Args ?? new string[] { });
+            return string.Format(Configuration.Locale, Request, Array.ConvertAll(this.Args ?? new string[] { }, Arg => Uri.EscapeDataString(Arg ?? "")));
         }
 
         /// <summary>

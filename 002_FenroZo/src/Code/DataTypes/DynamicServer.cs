@@ -23,7 +23,7 @@ namespace FenroZo.Code.DataTypes
     public class Location
     {
         public float lat { get; set; }
-        public float _long { get; set; }
+        public float @long { get; set; }
     }
 
     public class Features

@@ -32,12 +32,22 @@ namespace FenroZo.Code.DataTypes
         {
             Location = Process;
             Name = Path.GetFileNameWithoutExtension(Location);
-            ProcessIcon = Imaging.CreateBitmapSourceFromHBitmap(
-                System.Drawing.Icon.ExtractAssociatedIcon(Location).ToBitmap().GetHbitmap(),
-                System.IntPtr.Zero,
-                System.Windows.Int32Rect.Empty,
-                System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // The icon, its bitmap and the HBITMAP are released once WPF has its own copy.
+            using (var Icon = System.Drawing.Icon.ExtractAssociatedIcon(Location))
+            using (var Bitmap = Icon.ToBitmap())
+            {
+                var HBitmap = Bitmap.GetHbitmap();
+                ProcessIcon = Imaging.CreateBitmapSourceFromHBitmap(
+                    HBitmap,
+                    System.IntPtr.Zero,
+                    System.Windows.Int32Rect.Empty,
+                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(HBitmap);
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr Object);
 
         public override string ToString()
         {

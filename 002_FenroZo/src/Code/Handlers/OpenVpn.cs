@@ -161,8 +161,8 @@ namespace FenroZo.Code.Handlers
                                                 // Stop the 'install' watchdog timer
                                                 ExitHandle.Reset();
                                                 // After Close, calls on ExitHandle throw
-                                                // ObjectDisposedException; the delayed reset in the
-                                                // Exited handler catches that.
+                                                // ObjectDisposedException; the Exited handler
+                                                // catches that.
                                                 ExitHandle.Close();
 
                                                 // Release the exit handle
@@ -345,9 +345,16 @@ namespace FenroZo.Code.Handlers
                                             // reader loops. Resetting the event keeps the next
                                             // openvpn, which watches the same named event, from
                                             // exiting at once. AExit.Set then releases the wait in
-                                            // Connect.
-                                            ExitHandle.Reset();
-                                            AExit.Set();
+                                            // Connect. The try covers both handles already closed
+                                            // by shutdown.
+                                            try
+                                            {
+                                                ExitHandle.Reset();
+                                                AExit.Set();
+                                            }
+                                            catch(ObjectDisposedException)
+                                            {
+                                            }
 
                                             // Now just wait 1 second to prevent any issues
                                             DelayAction.Add(delegate
@@ -668,7 +675,7 @@ namespace FenroZo.Code.Handlers
                                                                          {
                                                                              if(OpenVpnProcess != null)
                                                                              {
-                                                                                 OpenVpnProcess.StandardInput.Write(Login.UserName);
+                                                                                 OpenVpnProcess.StandardInput.WriteLine(Login.UserName);
                                                                              }
                                                                          }, 100);
                                                  }
@@ -678,7 +685,7 @@ namespace FenroZo.Code.Handlers
                                                                          {
                                                                              if(OpenVpnProcess != null)
                                                                              {
-                                                                                 OpenVpnProcess.StandardInput.Write(Login.Password);
+                                                                                 OpenVpnProcess.StandardInput.WriteLine(Login.Password);
                                                                              }
                                                                          }, 100);
                                                  }

@@ -98,11 +98,14 @@ namespace FenroZo.Code.Handlers {
 					if (SkipAnimation) {
 						// Example: a 200 base height and a panel Height of 150 give a window
 						// height of 350. A panel with an unset, NaN Height makes the window height
-						// NaN.
+						// NaN. The held height animation is removed first, or it would keep its
+						// height over this one.
+						Window.BeginAnimation(FrameworkElement.HeightProperty, null);
 						Window.Height = InitialHeight + UserControls[Name].Height;
 					} else {
 						HeightAnim.From = Window.Height;
 						HeightAnim.To = InitialHeight + UserControls[Name].Height;
+						HeightAnim.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 300));
 						OpacityAnim.From = 0;
 						OpacityAnim.To = 1;
 						Container.Children[ElementCount].Opacity = 0;
@@ -120,6 +123,7 @@ namespace FenroZo.Code.Handlers {
 			Container.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate {
 				HeightAnim.From = Window.Height;
 				HeightAnim.To = InitialHeight + Height;
+				HeightAnim.Duration = new Duration(new TimeSpan(0, 0, 0, 0, Time));
 				Window.BeginAnimation(FrameworkElement.HeightProperty, HeightAnim);
 			}));
 		}

@@ -150,8 +150,8 @@ namespace FenroZo.Code.Helpers
         private static ServiceControllerStatus GetTaskSchedulerStatus()
         {
             // "Schedule" is the Windows service name of Task Scheduler.
-            ServiceController sc = new ServiceController("Schedule");
-            return sc.Status;
+            using (ServiceController sc = new ServiceController("Schedule"))
+                return sc.Status;
         }
         #endregion
     }

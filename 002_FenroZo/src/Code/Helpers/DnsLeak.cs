@@ -43,8 +43,8 @@ namespace FenroZo.Code.Helpers
             };
         }
         /// <summary>
-        /// Stores each adapter's list in the registry under its SettingID, joined by ';'. Adapters
-        /// with no list are not recorded, so RestoreInterfaces leaves them as reset.
+        /// Stores each adapter's list in the registry under its SettingID, joined by ';'. An adapter
+        /// with no list is recorded as empty, and RestoreInterfaces gives it no list again.
         /// </summary>
         public static void SaveInterfaceDomains()
         {
@@ -56,9 +56,8 @@ namespace FenroZo.Code.Helpers
                 foreach (ManagementObject obj in objCol)
                     if ((bool)obj["IPEnabled"])
                     {
-                        string[] dnsServers;
-                        if ((dnsServers = (string[])obj["DNSServerSearchOrder"]) != null)
-                            RegistryHelper.SetKey((string)obj["SettingID"], String.Join(";", dnsServers));
+                        string[] dnsServers = (string[])obj["DNSServerSearchOrder"] ?? new string[0];
+                        RegistryHelper.SetKey((string)obj["SettingID"], String.Join(";", dnsServers));
                     }
             }
             catch (Exception ex)
@@ -110,7 +109,7 @@ namespace FenroZo.Code.Helpers
                     if ((dnsServers = RegistryHelper.GetKey(settingID)) != null)
                     {
                         ManagementBaseObject setDNS = obj.GetMethodParameters("SetDNSServerSearchOrder");
-                        setDNS["DNSServerSearchOrder"] = dnsServers.Split(';');
+                        setDNS["DNSServerSearchOrder"] = dnsServers.Length > 0 ? dnsServers.Split(';') : null;
                         obj.InvokeMethod("SetDNSServerSearchOrder", setDNS, null);
                     }
                 }

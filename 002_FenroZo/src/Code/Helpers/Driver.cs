@@ -137,6 +137,7 @@ namespace FenroZo.Code.Helpers
             string output = proc.StandardOutput.ReadToEnd();
             Log.Debug($"Tap: {proc.StartInfo.FileName} {proc.StartInfo.Arguments}", output);
             proc.WaitForExit();
+            proc.Close();
             // Name: TAP-Windows Adapter V9
             //    Driver is running.
             if (output.Contains("Name: TAP-Windows Adapter V9\r\n    Driver is running."))
@@ -194,6 +195,7 @@ namespace FenroZo.Code.Helpers
                 $"Tap: {proc.StartInfo.FileName} {proc.StartInfo.Arguments}", 
                 proc.StandardOutput.ReadToEnd());
             proc.WaitForExit();
+            proc.Close();
         }
     }
 }

@@ -119,6 +119,11 @@ namespace FenroZo.Code.Helpers
                             // Entry names may contain folders, so each target path is built and
                             // then checked before anything is written.
                             string currentFile = zipEntry.Name;
+                            // A folder entry has no content; its folder is made with its files.
+                            if (!zipEntry.IsFile)
+                            {
+                                continue;
+                            }
 
                             // Manipulate the output filename here as desired.
                             String fullPath = Path.GetFullPath(Path.Combine(configFolder, currentFile.Replace(".", "_").Replace("_ovpn", ".ovpn")));
@@ -882,9 +887,9 @@ namespace FenroZo.Code.Helpers
             string etag = string.Empty;
             if (response != null && response.Headers != null)
             {
-                // This sends a second HEAD request instead of reading the response already
-                // received; the first response is never closed.
-                etag = request.GetResponse().Headers["Etag"];
+                // The header is read from the response already received, which is then closed.
+                etag = response.Headers["Etag"];
+                response.Close();
                 Log.Add(LogType.Info, "Latest 'Etag' for configuration files gotten!");
             }
             else

@@ -19,9 +19,9 @@ namespace FenroZo.Code.Helpers
         {
             // Step 1: LorbeRel Hash
             SHA512 st1 = new SHA512Managed();
-            // The salt is prepended to the password; ASCII encoding turns non-ASCII characters
-            // into '?', so such passwords can collide.
-            byte[] raw_b = st1.ComputeHash(Encoding.ASCII.GetBytes(salt + pass));
+            // The salt is prepended to the password, read as UTF-8 so that no two passwords give
+            // the same bytes.
+            byte[] raw_b = st1.ComputeHash(Encoding.UTF8.GetBytes(salt + pass));
             string raw = raw_b.ToHexLower();
 
             // Step 2: Our Key

@@ -26,7 +26,7 @@ public static class NetFrameworkTester
 
     /// <summary>
     /// Only the leading major.minor is compared, so "4.0.30319" counts as "4.0". For 3.5 a service
-    /// pack value sets only the SP flag; an SP of 0 or 3 sets nothing.
+    /// pack value sets only the SP flag; an SP of 0 counts as plain 3.5, and an SP of 3 sets nothing.
     /// </summary>
     static void Check(string version, string sp = null) {
         Regex ver = new Regex(@"^([0-9]+\.[0-9]+)");
@@ -45,7 +45,7 @@ public static class NetFrameworkTester
         break;
         
         case "3.5":
-            if(sp != null) {
+            if(sp != null && sp != "0") {
                 switch(sp) {
                     case "1":
                         if((Installed & Frameworks.v35sp1) != Frameworks.v35sp1) Installed |= Frameworks.v35sp1;
@@ -91,7 +91,8 @@ public static class NetFrameworkTester
     /// equal to the int 1.
     /// </summary>
     public static void Collect(RegistryKey hk = null) {
-        if(hk == null) {
+        bool root = hk == null;
+        if(root) {
     		// If the NDP key is missing, hk is null and the loop throws.
     		hk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP", false);
         }
@@ -109,6 +110,8 @@ public static class NetFrameworkTester
     		Collect(key);
     		key.Close();
     	}
+        // Subkeys are closed by the loop above; the NDP key opened here is closed here.
+        if(root) hk.Close();
     }
 }
 }

@@ -16,6 +16,8 @@ namespace FenroZo.Code.Helpers {
             PWatch.StartInfo.UseShellExecute = false;
             PWatch.StartInfo.CreateNoWindow = true;
             PWatch.Start();
+            // The watcher runs on by itself; only this handle to it is released.
+            PWatch.Close();
         }
 
     }

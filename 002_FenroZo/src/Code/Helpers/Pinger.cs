@@ -58,6 +58,16 @@ namespace FenroZo.Code.Helpers
             // "down".
             if (result == 0L) result = 1L;
 
+            pingSender.Dispose();
+            pingWaiter.Dispose();
+
+            // A failure goes to fail where the caller gives one.
+            if (result == -1L && fail != null)
+            {
+                fail();
+                return;
+            }
+
             callback(result);
         }
 

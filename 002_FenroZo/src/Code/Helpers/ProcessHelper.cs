@@ -90,6 +90,8 @@ namespace FenroZo.Code.Helpers {
                 } catch (Exception Ex) {
                     ProcessHelper.Ignore.Add(Name.ProcessName, true);
                     Log.Exception(Ex);
+                } finally {
+                    Name.Dispose();
                 }
             }
         }

@@ -9,13 +9,13 @@ namespace FenroZo.Code.Helpers {
         }
 
         /// <summary>
-        /// The loop stops as soon as Act returns true. With the default of 3, Act runs at most
-        /// twice, and a MaxTimes of 1 or less never runs it.
+        /// The loop stops as soon as Act returns true. Act runs at most MaxTimes times, and a
+        /// MaxTimes of 0 or less never runs it.
         /// </summary>
         public static void Do(Func<bool> Act, int MaxTimes = 3) {
             int Current = 0;
 
-            while (++Current < MaxTimes) {
+            while (Current++ < MaxTimes) {
                 if (Act())
                     break;
             }
@@ -24,7 +24,7 @@ namespace FenroZo.Code.Helpers {
         public static void DoEvent(Func<bool> Act, int MaxTimes = 3) {
             int Current = 0;
 
-            while (++Current < MaxTimes) {
+            while (Current++ < MaxTimes) {
                 if (Act())
                     break;
             }

@@ -34,6 +34,10 @@ namespace FenroZo.Windows.UserControls
 		private Dictionary<string, ServerStat> stats;
 
 		private bool CLoaded;
+		/// <summary>
+		/// Set once the country list's handlers are added, so a refresh does not add them again
+		/// </summary>
+		private bool CountryHandlers;
 		#endregion
         private ProtocolSupport Proto = ProtocolSupport.TCP;
         private ServerGroupControl ServerList;
@@ -47,13 +51,13 @@ namespace FenroZo.Windows.UserControls
         {
             InitializeComponent();
             // Both lists are added to the same DockPanel, and only their Visibility is toggled
-            // between them. Hidden keeps the hidden list's layout space reserved.
+            // between them. Collapsed leaves the hidden list no layout space.
             CountryList = new CountryGroupControl();
             CountryList.Margin = new Thickness(14, 0, 14, 0);
             MainDockPanel.Children.Add(CountryList);
 
             ServerList = new ServerGroupControl();
-            ServerList.Visibility = Visibility.Hidden;
+            ServerList.Visibility = Visibility.Collapsed;
             ServerList.Margin = new Thickness(14, 0, 14, 0);
             MainDockPanel.Children.Add(ServerList);
 
@@ -68,7 +72,7 @@ namespace FenroZo.Windows.UserControls
             // only if country data exists; otherwise the server list is shown.
             if (Configuration.ServersByCountry != null && Configuration.ServersByCountry.Count > 0)
             {
-                ServerList.Visibility = Visibility.Hidden;
+                ServerList.Visibility = Visibility.Collapsed;
                 CountryList.Visibility = Visibility.Visible;
                 Storyboard CountryButtonClick = (Storyboard)FindResource("Country_Button_Click");
                 CountryButtonClick.Begin();
@@ -76,7 +80,7 @@ namespace FenroZo.Windows.UserControls
             else
             {
                 ServerList.Visibility = Visibility.Visible;
-                CountryList.Visibility = Visibility.Hidden;
+                CountryList.Visibility = Visibility.Collapsed;
                 Storyboard ServerButtonClick = (Storyboard)FindResource("Server_Button_Click");
                 ServerButtonClick.Begin();
             }
@@ -127,7 +131,7 @@ namespace FenroZo.Windows.UserControls
 		{
 			Log.Add(LogType.FunctionCall, "ServersController::Switch_Server()");
             ServerList.Visibility = Visibility.Visible;
-            CountryList.Visibility = Visibility.Hidden;
+            CountryList.Visibility = Visibility.Collapsed;
 
 			Storyboard ServerButtonClick = (Storyboard)FindResource("Server_Button_Click");
 			ServerButtonClick.Begin();
@@ -144,7 +148,7 @@ namespace FenroZo.Windows.UserControls
             // the server list instead.
             if (Configuration.ServersByCountry != null && Configuration.ServersByCountry.Count > 0) {
                 Log.Add(LogType.FunctionCall, "ServersController::Switch_Country()");
-                ServerList.Visibility = Visibility.Hidden;
+                ServerList.Visibility = Visibility.Collapsed;
                 CountryList.Visibility = Visibility.Visible;
 
                 Storyboard CountryButtonClick = (Storyboard)FindResource("Country_Button_Click");
@@ -288,6 +292,9 @@ namespace FenroZo.Windows.UserControls
                 countrylist.Servers.Reverse();
             }
             CountryList.DataContext = countrylist;
+            if (CountryHandlers)
+                return;
+            CountryHandlers = true;
             CountryList.EOnConnect += s => {
                 if (s.IsSeparator)
                     return;
@@ -320,9 +327,11 @@ namespace FenroZo.Windows.UserControls
                 {
                     ServerList.NotifyStats(stats);
                     // DynamicServerManagerInit runs before CreateServersByCountry, so the country
-                    // list is rebuilt and re-sorted from the refreshed configuration.
+                    // list is rebuilt and re-sorted from the refreshed configuration, then given
+                    // the new stats.
                     Code.Helpers.DynamicServerManager.DynamicServerManagerInit();
                     CreateServersByCountry();
+                    CountryList.NotifyStats(stats);
                     // This hides the loading image and re-enables Refresh only after the lists
                     // have been updated.
                     LoadingImage.Opacity = 0;
@@ -338,11 +347,11 @@ namespace FenroZo.Windows.UserControls
         /// </summary>
         private void Servers_MouseUp(object sender, MouseButtonEventArgs e) {
             ServerList.Visibility = Visibility.Visible;
-            CountryList.Visibility = Visibility.Hidden;
+            CountryList.Visibility = Visibility.Collapsed;
         }
 
         private void Countries_MouseUp(object sender, MouseButtonEventArgs e) {
-            ServerList.Visibility = Visibility.Hidden;
+            ServerList.Visibility = Visibility.Collapsed;
             CountryList.Visibility = Visibility.Visible;
         }
     }

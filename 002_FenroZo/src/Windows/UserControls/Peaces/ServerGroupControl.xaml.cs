@@ -132,11 +132,13 @@ namespace FenroZo.Windows.UserControls.Peaces
         private void LoadNewPings()
         {
             bool usehostnames = AdvIniParser.Get<bool>("use_hostnames");
-            // This setting is read once, before the work is queued, so every server in a single
-            // reload uses the same value.
+            // This setting and the rows are read once, on the UI thread that owns the rows, before
+            // the work is queued, so every server in a single reload uses the same value.
+            var servers = new VpnServer[ServerList.Items.Count];
+            ServerList.Items.CopyTo(servers, 0);
             Threaded.Add(new Action(() =>
             {
-                foreach (VpnServer server in ServerList.Items)
+                foreach (VpnServer server in servers)
                 {
                     if (server.AllowConnect)
                     {
