@@ -23,7 +23,7 @@ namespace FenroZo.Tests
                 (Configuration.OpenVPNDriver + "\\devcon.exe", "devcon" + Arch),
                 (Configuration.OpenVPNDriver + "\\OemWin2k.inf", "OemWin2k" + Arch),
                 (Configuration.AppDataWatch, "ProcessOverwatch"),
-                (Configuration.AppDateUpdate, "Updater"),
+                (Configuration.AppDataUpdate, "Updater"),
                 (Configuration.AppDataSharpZipLib, "ICSharpCode_SharpZipLib"),
                 (Configuration.AppDataTaskScheduler, "Microsoft_Win32_TaskScheduler")
             }.Concat(Configuration.Servers.SelectMany(g => g.Servers).SelectMany(s => s.Configs)

@@ -23,7 +23,7 @@ namespace FenroZo.Tests
             Configuration.OpenVPNConfigDynamic = Path.Combine(Folder, "configDynamic");
             Configuration.AppDataExe = Path.Combine(Folder, "LorbeRel.exe");
             Configuration.AppDataWatch = Path.Combine(Folder, "ProcessOverwatch.exe");
-            Configuration.AppDateUpdate = Path.Combine(Folder, "Updater.exe");
+            Configuration.AppDataUpdate = Path.Combine(Folder, "Updater.exe");
             Configuration.AppDataSharpZipLib = Path.Combine(Folder, "ICSharpCode.SharpZipLib.dll");
             Configuration.AppDataTaskScheduler = Path.Combine(Folder, "Microsoft.Win32.TaskScheduler.dll");
             Configuration.TempLogins = Path.Combine(Folder, "logins.tmp");

@@ -18,7 +18,7 @@ namespace FenroZo.Tests
             AdvIniParser.Set("proto", setting);
             var vpnServer = new VpnServer("nl", "Netherlands", "nl1", "nl1.vpn.example", server);
 
-            Assert.Equal(config, OpenVpnHelper.GetUserDefinedOrAvailableProcotol(vpnServer));
+            Assert.Equal(config, OpenVpnHelper.GetUserDefinedOrAvailableProtocol(vpnServer));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace FenroZo.Code
         public static string OpenVPNConfigDynamic = AppData + "\\configDynamic";
         public static string AppDataExe = AppData + "\\LorbeRel.exe";
         public static string AppDataWatch = AppData + "\\ProcessOverwatch.exe";
-        public static string AppDateUpdate = AppData + "\\Updater.exe";
+        public static string AppDataUpdate = AppData + "\\Updater.exe";
         public static string AppDataSharpZipLib = AppData + "\\ICSharpCode.SharpZipLib.dll";
         public static string AppDataTaskScheduler = AppData + "\\Microsoft.Win32.TaskScheduler.dll";
         public static string TempLogins = AppData + "\\logins.tmp";

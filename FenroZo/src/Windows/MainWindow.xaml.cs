@@ -244,7 +244,7 @@ namespace FenroZo.Windows
 						// The login is saved before the update link opens, so it is not lost if
 						// the app is replaced.
 						TempLogins.Save(Login.UserName, Login.Password);
-						Process.Start(Configuration.AppDateUpdate);
+						Process.Start(Configuration.AppDataUpdate);
 					}
 				}
 				return;
@@ -370,7 +370,7 @@ namespace FenroZo.Windows
 						// ConnectedServer must be set before Connect, because the OnConnecting and
 						// OnConnected handlers read its Name for the tray text.
 						OpenVpn.ConnectedServer = Server;
-						OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProcotol(Server));
+						OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProtocol(Server));
 						return;
 					}));
 				}
@@ -461,7 +461,7 @@ namespace FenroZo.Windows
 				{
 					Instance.TrialPopup = new TrialPopup();
 					Instance.TrialPopup.Show();
-					Instance.TrialPopup.Closed += (seender, ee) =>
+					Instance.TrialPopup.Closed += (sender, e) =>
 					{
 						Instance.TrialPopup = null;
 						return;

@@ -97,10 +97,10 @@ namespace FenroZo.Windows
 
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
-			var listViewItem = UiHelper.GetVisualParent<Microsoft.Windows.Controls.DataGridRow>(((Button)sender));
-			if (listViewItem != null)
+			var Row = UiHelper.GetVisualParent<Microsoft.Windows.Controls.DataGridRow>(((Button)sender));
+			if (Row != null)
 			{
-				Add((KeyValuePair<string, Proc>)listViewItem.DataContext);
+				Add((KeyValuePair<string, Proc>)Row.DataContext);
 			}
 
 		}

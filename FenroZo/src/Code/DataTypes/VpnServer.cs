@@ -124,11 +124,11 @@ namespace FenroZo.Code.DataTypes
                 {
                     foreach (ServerSpecial s in Special)
                     {
-                        var suh = s.GetSpec();
+                        var spec = s.GetSpec();
                         returnval.Add(new VpnServerSpecial()
                         {
-                            Name = suh.Name,
-                            Image = new Uri($@"/Resources/Images/Provider/{suh.Icon}.png", UriKind.Relative)
+                            Name = spec.Name,
+                            Image = new Uri($@"/Resources/Images/Provider/{spec.Icon}.png", UriKind.Relative)
                         });
                     }
                 }

@@ -66,12 +66,12 @@ namespace FenroZo.Code.Handlers
         /// <summary>
         /// Handles the stdout redirects from the OpenVpnProcess
         /// </summary>
-        private static Thread SOutputT;
+        private static Thread OutputThread;
 
         /// <summary>
         /// Handles the stderr redirects from the OpenVpnProcess
         /// </summary>
-        private static Thread SErrorT;
+        private static Thread ErrorThread;
 
         /// <summary>
         /// Used for service shutdown when the client is in the process of an shutdown
@@ -220,14 +220,14 @@ namespace FenroZo.Code.Handlers
             Threaded.Add(delegate
                          {
                              // Are we running a valid OpenVPN process?
-                             var PrevouslyConnected = false;
+                             var PreviouslyConnected = false;
                              // When replacing a running connection, the old process is asked to
                              // exit with OnDisconnect suppressed. The new one starts only after
                              // the old process's Exited handler has set AExit.
                              if(OpenVpnProcess != null)
                              {
                                  // So is this an existing process?
-                                 PrevouslyConnected = true;
+                                 PreviouslyConnected = true;
 
                                  // Views hold the previous OPENVPN_EVENT; it is required to suppress that one. On stop we request a
                                  // shutdown connection only meaning that we exit out of this little island, but we already have queued
@@ -245,9 +245,9 @@ namespace FenroZo.Code.Handlers
                              }
 
                              Log.Add(LogType.Debug, "OpenVpn::Connect( !~Green~{0} )", Config);
-                             // PrevouslyConnected lets an auth failure on the new process still
+                             // PreviouslyConnected lets an auth failure on the new process still
                              // raise OnDisconnect for the connection it replaced.
-                             StartProcess(Config, PrevouslyConnected, dynamicConfigLoaded);
+                             StartProcess(Config, PreviouslyConnected, dynamicConfigLoaded);
                          });
         }
 
@@ -280,9 +280,9 @@ namespace FenroZo.Code.Handlers
         /// Starts the OpenVPN process.
         /// </summary>
         /// <param name="Config">Required, OpenVPN config name</param>
-        /// <param name="PrevouslyConnected">Whether a previous connection was running</param>
+        /// <param name="PreviouslyConnected">Whether a previous connection was running</param>
         /// <param name="UseDynamicConfig">Use the config from the dynamic config folder</param>
-        private static void StartProcess(string Config, bool PrevouslyConnected = false, bool UseDynamicConfig = false)
+        private static void StartProcess(string Config, bool PreviouslyConnected = false, bool UseDynamicConfig = false)
         {
             // Start the connecting event
             if(OnConnecting != null)
@@ -379,20 +379,20 @@ namespace FenroZo.Code.Handlers
             OpenVpnProcess.Start();
             PWatch.Start(Process.GetCurrentProcess().Id, OpenVpnProcess.Id);
             // Readers start after the process so the redirected streams exist.
-            StartHandlers(PrevouslyConnected);
+            StartHandlers(PreviouslyConnected);
         }
 
         /// <summary>
         /// Start the error and output redirect handlers
         /// </summary>
-        /// <param name="PrevouslyConnected">Whether a previous connection was running</param>
-        private static void StartHandlers(bool PrevouslyConnected = false)
+        /// <param name="PreviouslyConnected">Whether a previous connection was running</param>
+        private static void StartHandlers(bool PreviouslyConnected = false)
         {
             // Set the TapTick to 0
             TapTick = 0;
 
             // Start the output thread
-            SOutputT = new Thread(() =>
+            OutputThread = new Thread(() =>
                                   {
                                       // The number of bytes being read every cycle
                                       var Size = 0;
@@ -449,7 +449,7 @@ namespace FenroZo.Code.Handlers
                                                               SuppressDisconnect = true;
 
                                                               // Handle the callbacks
-                                                              if(PrevouslyConnected)
+                                                              if(PreviouslyConnected)
                                                               {
                                                                   // SuppressDisconnect was just set, so the Exited
                                                                   // handler will not raise OnDisconnect. It is raised
@@ -638,7 +638,7 @@ namespace FenroZo.Code.Handlers
                                   });
 
             // Start an error thread
-            SErrorT = new Thread(() =>
+            ErrorThread = new Thread(() =>
                                  {
                                      var Size = 0;
                                      string Row;
@@ -701,14 +701,14 @@ namespace FenroZo.Code.Handlers
                                  });
 
             // Start both threads
-            if(SOutputT != null)
+            if(OutputThread != null)
             {
-                SOutputT.Start();
+                OutputThread.Start();
             }
 
-            if(SErrorT != null)
+            if(ErrorThread != null)
             {
-                SErrorT.Start();
+                ErrorThread.Start();
             }
         }
     }

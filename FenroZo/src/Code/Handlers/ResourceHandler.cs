@@ -151,22 +151,22 @@ namespace FenroZo.Code.Handlers {
 						}
 					}
 				}
-				if (!File.Exists(Configuration.AppDateUpdate)) {
-					Log.Add(DataTypes.LogType.Trace, "    !~Green~Add - {0}", Configuration.AppDateUpdate);
+				if (!File.Exists(Configuration.AppDataUpdate)) {
+					Log.Add(DataTypes.LogType.Trace, "    !~Green~Add - {0}", Configuration.AppDataUpdate);
 					byte[] Buffer = Content.Get<byte[]>("Updater");
-					System.IO.File.WriteAllBytes(Configuration.AppDateUpdate, Buffer);
+					System.IO.File.WriteAllBytes(Configuration.AppDataUpdate, Buffer);
 				} else {
 					using (MD5 MD5 = MD5.Create()) {
 						byte[] Buffer = Content.Get<byte[]>("Updater");
 						byte[] HashCache = MD5.ComputeHash(Buffer);
-						byte[] HashDisk = MD5.ComputeHash(System.IO.File.ReadAllBytes(Configuration.AppDateUpdate));
+						byte[] HashDisk = MD5.ComputeHash(System.IO.File.ReadAllBytes(Configuration.AppDataUpdate));
 						if (!HashCache.SequenceEqual(HashDisk)) {
-							Log.Add(DataTypes.LogType.Trace, "    {0}", Configuration.AppDateUpdate);
+							Log.Add(DataTypes.LogType.Trace, "    {0}", Configuration.AppDataUpdate);
 							Log.Add(DataTypes.LogType.Trace, "        !~Yellow~Cache - {0}", HashCache);
 							Log.Add(DataTypes.LogType.Trace, "         !~Yellow~Disk - {0}", HashDisk);
 							Log.LogPosition LogLine = Log.Add(DataTypes.LogType.Trace, "              - !~Magenta~Different. Updating... ");
-							System.IO.File.Delete(Configuration.AppDateUpdate);
-							System.IO.File.WriteAllBytes(Configuration.AppDateUpdate, Buffer);
+							System.IO.File.Delete(Configuration.AppDataUpdate);
+							System.IO.File.WriteAllBytes(Configuration.AppDataUpdate, Buffer);
 							LogLine.Append(DataTypes.LogType.Debug, "!~Green~Done.");
 						}
 					}

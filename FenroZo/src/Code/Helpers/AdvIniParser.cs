@@ -35,8 +35,8 @@ namespace FenroZo.Code.Helpers
             // Keys are word characters only and the value runs to line end: "a=b=c" gives key "a",
             // value "b=c". A space before '=' makes the line not match, so it is skipped.
             System.Text.RegularExpressions.Regex ConfigPattern = new System.Text.RegularExpressions.Regex(@"^(\w+)=(.*)$");
-            string[] InayMe = System.IO.File.ReadAllLines(SaveFile);
-            foreach (string line in InayMe)
+            string[] Lines = System.IO.File.ReadAllLines(SaveFile);
+            foreach (string line in Lines)
                 if (!String.IsNullOrEmpty(line) && ConfigPattern.IsMatch(line))
                 {
                     var m = ConfigPattern.Match(line);
@@ -97,7 +97,7 @@ namespace FenroZo.Code.Helpers
                 else if (t == typeof(Proc))
                     return ((Proc)Value).ToString();
                 else if (t == typeof(Proc[]))
-                    return String.Join(";", ((Proc[])Value).Select(ad => ad.Location).ToArray());
+                    return String.Join(";", ((Proc[])Value).Select(proc => proc.Location).ToArray());
                 else if (t == typeof(string[]))
                     return String.Join(";", (string[])Value);
                 else if (t == typeof(byte[]))

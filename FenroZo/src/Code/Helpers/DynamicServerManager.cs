@@ -215,7 +215,7 @@ namespace FenroZo.Code.Helpers
             List<DynamicServer> serverInfoTV = new List<DynamicServer>();
             List<DynamicServer> serverInfoDouble = new List<DynamicServer>();
             List<DynamicServer> serverInfoOnion = new List<DynamicServer>();
-            List<DynamicServer> serverInfoQnAndNormal = new List<DynamicServer>();
+            List<DynamicServer> serverInfoStandard = new List<DynamicServer>();
             List<DynamicServer> serverInfoDedicatedIP = new List<DynamicServer>();
             foreach (var server in rawDynamicServers)
             {
@@ -228,7 +228,7 @@ namespace FenroZo.Code.Helpers
                     switch (server.categories[0].name)
                     {
                         case "Standard VPN servers":
-                            serverInfoQnAndNormal.Add(server);
+                            serverInfoStandard.Add(server);
                             break;
 
                         case "Dedicated IP servers":
@@ -252,7 +252,7 @@ namespace FenroZo.Code.Helpers
                             break;
 
                         default:
-                            serverInfoQnAndNormal.Add(server);
+                            serverInfoStandard.Add(server);
                             break;
                     }
                 }
@@ -265,12 +265,12 @@ namespace FenroZo.Code.Helpers
             svg.Add(CreateServerGroupFromJsonDynamicServerInfo("Double VPN", serverInfoDouble));
             svg.Add(CreateServerGroupFromJsonDynamicServerInfo("Onion over VPN", serverInfoOnion));
             svg.Add(CreateServerGroupFromJsonDynamicServerInfo("Dedicated IP servers", serverInfoDedicatedIP));
-            svg.Add(CreateServerGroupFromJsonDynamicServerInfo("Standard VPN", serverInfoQnAndNormal));
+            svg.Add(CreateServerGroupFromJsonDynamicServerInfo("Standard VPN", serverInfoStandard));
 
             Configuration.ServersDynamic.AddRange(svg);
 
             // create list where there is only one server per country..
-            var serversByCountry = serverInfoQnAndNormal
+            var serversByCountry = serverInfoStandard
                 .GroupBy(server => server.country)
                 .Select(groups => groups
                     .OrderBy(s => s.load)

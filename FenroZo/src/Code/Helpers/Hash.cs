@@ -4,7 +4,7 @@ namespace FenroZo.Code.Helpers
     using System.Text;
 
     /// <summary>
-    /// Makes have of text.
+    /// Makes hashes of text.
     /// </summary>
     public static class Hash
     {
@@ -18,15 +18,15 @@ namespace FenroZo.Code.Helpers
         public static string Password(string pass, string salt, string skey)
         {
             // Step 1: LorbeRel Hash
-            SHA512 st1 = new SHA512Managed();
+            SHA512 sha512 = new SHA512Managed();
             // The salt is prepended to the password, read as UTF-8 so that no two passwords give
             // the same bytes.
-            byte[] raw_b = st1.ComputeHash(Encoding.UTF8.GetBytes(salt + pass));
-            string raw = raw_b.ToHexLower();
+            byte[] raw_bytes = sha512.ComputeHash(Encoding.UTF8.GetBytes(salt + pass));
+            string raw = raw_bytes.ToHexLower();
 
             // Step 2: Our Key
-            byte[] sky_b = st1.ComputeHash(Encoding.ASCII.GetBytes(raw + skey));
-            return sky_b.ToHexLower();
+            byte[] keyed_bytes = sha512.ComputeHash(Encoding.ASCII.GetBytes(raw + skey));
+            return keyed_bytes.ToHexLower();
         }
     }
 }

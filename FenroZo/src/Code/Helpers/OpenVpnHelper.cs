@@ -6,7 +6,7 @@ namespace FenroZo.Code.Helpers
 {
     public static class OpenVpnHelper
     {
-        public static string GetUserDefinedOrAvailableProcotol(VpnServer serverInfo)
+        public static string GetUserDefinedOrAvailableProtocol(VpnServer serverInfo)
         {
             ProtocolSupport UserDefProtocol = AdvIniParser.Get<ProtocolSupport>("proto");
 

@@ -51,7 +51,7 @@ namespace FenroZo.Code.Helpers
             catch (Exception ex)
             {
                 pos.Append(LogType.Error, "Error when pinging! - {0}", ex.Message);
-                result = -1L; // Není dostupné
+                result = -1L; // Not reachable
             }
 
             // A 0 ms reply becomes 1 so callers never see 0, which the text helper would show as

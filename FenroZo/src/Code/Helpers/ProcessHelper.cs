@@ -41,8 +41,8 @@ namespace FenroZo.Code.Helpers {
         }
 
         public static void RegisterKill(Proc[] Filenames) {
-            foreach (Proc Name in Filenames)
-                ProcessHelper.RegisterKill(Name.Location);
+            foreach (Proc Filename in Filenames)
+                ProcessHelper.RegisterKill(Filename.Location);
         }
 
         public static void RemoveKill(string Filename) {
@@ -74,24 +74,24 @@ namespace FenroZo.Code.Helpers {
             #endregion
 
             Process[] Processes = Process.GetProcesses();
-            foreach (Process Name in Processes) {
+            foreach (Process Running in Processes) {
                 try {
                     // Ignore is keyed by process name rather than path. Once one process throws,
                     // every process with that name is skipped on later runs as well.
-                    if (ProcessHelper.Ignore.ContainsKey(Name.ProcessName))
+                    if (ProcessHelper.Ignore.ContainsKey(Running.ProcessName))
                         continue;
 
                     // Reading MainModule can throw for processes this user cannot inspect. The
                     // catch below records them so they are not retried.
-                    if (ProcessHelper.Names.ContainsKey(Name.MainModule.FileName.ToLower())) {
-                        Log.Add(LogType.Info, "    !~Green~Kill {0}", Name.MainModule.FileName);
-                        Name.Kill();
+                    if (ProcessHelper.Names.ContainsKey(Running.MainModule.FileName.ToLower())) {
+                        Log.Add(LogType.Info, "    !~Green~Kill {0}", Running.MainModule.FileName);
+                        Running.Kill();
                     }
                 } catch (Exception Ex) {
-                    ProcessHelper.Ignore.Add(Name.ProcessName, true);
+                    ProcessHelper.Ignore.Add(Running.ProcessName, true);
                     Log.Exception(Ex);
                 } finally {
-                    Name.Dispose();
+                    Running.Dispose();
                 }
             }
         }

@@ -65,7 +65,7 @@ namespace FenroZo.Windows.UserControls
             // the protocol is chosen afresh for it.
             OpenVpn.OnReconnectRequired += () => {
                 SelectedServer = Code.Handlers.OpenVpn.ConnectedServer;
-                Code.Handlers.OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProcotol(SelectedServer));
+                Code.Handlers.OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProtocol(SelectedServer));
             };
             Proto = Configuration.Proto;
             // The starting view follows the same rule as Switch_Country: the country list is shown
@@ -118,7 +118,7 @@ namespace FenroZo.Windows.UserControls
 				// ConnectedServer is set before Connect so the OnReconnectRequired handler can
 				// read the same server back later.
 				Code.Handlers.OpenVpn.ConnectedServer = SelectedServer;
-				Code.Handlers.OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProcotol(SelectedServer));
+				Code.Handlers.OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProtocol(SelectedServer));
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace FenroZo.Windows.UserControls
             ServerList.EOnSelect += s => {
                 SelectedServer = s;
             };
-            ServerList.ServerList.SelectionChanged += (ssender, ee) => {
+            ServerList.ServerList.SelectionChanged += (sender, e) => {
                 ServerList.DeselectItems();
             };
         }
@@ -268,7 +268,7 @@ namespace FenroZo.Windows.UserControls
             ServerList.EOnSelect += s => {
                 SelectedServer = s;
             };
-            ServerList.ServerList.SelectionChanged += (ssender, ee) => {
+            ServerList.ServerList.SelectionChanged += (sender, e) => {
                 ServerList.DeselectItems();
             };
         }
@@ -304,7 +304,7 @@ namespace FenroZo.Windows.UserControls
             CountryList.EOnSelect += s => {
                 SelectedServer = s;
             };
-            CountryList.CountryServerList.SelectionChanged += (ssender, ee) => {
+            CountryList.CountryServerList.SelectionChanged += (sender, e) => {
                 CountryList.DeselectItems();
             };
         }

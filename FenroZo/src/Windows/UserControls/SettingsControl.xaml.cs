@@ -186,31 +186,31 @@ namespace FenroZo.Windows.UserControls {
 			Remove(((Proc)src.DataContext).Location);
 		}
 
-		private void Add(string pki) {
+		private void Add(string executable) {
 			var list = new List<Proc>(AdvIniParser.Get<Proc[]>("process"));
 			// Duplicates are checked against the stored list with exact string comparison.
-			if(list.Any(a => a.Location == pki)) {
+			if(list.Any(a => a.Location == executable)) {
 				return;
 			}
-			ProcessHelper.RegisterKill(pki);
-			list.Add(new Proc(pki));
-			ProcKillList.Add(new Proc(pki));
+			ProcessHelper.RegisterKill(executable);
+			list.Add(new Proc(executable));
+			ProcKillList.Add(new Proc(executable));
 			AdvIniParser.Set("process", list.ToArray());
 			AdvIniParser.Save();
 			if(list.Count >= 1) {
 				NoItemsOverlay.Visibility = Visibility.Hidden;
 			}
 		}
-		private void Remove(string pki, bool fromlist = true) {
+		private void Remove(string executable, bool fromlist = true) {
 			var list = new List<Proc>(AdvIniParser.Get<Proc[]>("process"));
-			ProcessHelper.RemoveKill(pki);
+			ProcessHelper.RemoveKill(executable);
 			// False when the caller removes the entry from the grid itself.
 			if(fromlist) {
-				ProcKillList.Remove(ProcKillList.Where(a => a.Location == pki).Single());
+				ProcKillList.Remove(ProcKillList.Where(a => a.Location == executable).Single());
 			}
-			AdvIniParser.Set("process", list.Where(a => a.Location != pki).ToArray());
+			AdvIniParser.Set("process", list.Where(a => a.Location != executable).ToArray());
 			AdvIniParser.Save();
-			if(list.Where(a => a.Location != pki).ToList().Count == 0) {
+			if(list.Where(a => a.Location != executable).ToList().Count == 0) {
 				NoItemsOverlay.Visibility = Visibility.Visible;
 			}
 		}
@@ -261,7 +261,7 @@ namespace FenroZo.Windows.UserControls {
 				if(ApiBase.Create<VersionCheckApi>(new[] { Configuration.ShortVersion }).GetData<bool>(true)) {
 					if(System.Windows.Forms.MessageBox.Show("There is new version available for download, would you like to update?", "LorbeRel Client - Update available", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes) {
 						TempLogins.Save(Login.UserName, Login.Password);
-						Process.Start(Configuration.AppDateUpdate);
+						Process.Start(Configuration.AppDataUpdate);
 					}
 				}
 				else {

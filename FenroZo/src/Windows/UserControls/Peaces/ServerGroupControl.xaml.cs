@@ -26,7 +26,7 @@ namespace FenroZo.Windows.UserControls.Peaces
 
         public delegate void LVpnServer(VpnServer Server);
 
-        /// <summary>Обновляет статистику о загрузке серверов.</summary>
+        /// <summary>Updates the servers' load statistics.</summary>
         public void NotifyStats(Dictionary<String, ServerStat> stats)
         {
             if (stats != null)
@@ -105,7 +105,7 @@ namespace FenroZo.Windows.UserControls.Peaces
             }
         }
 
-        /// <summary>Отменяет выбор строк в таблице.</summary>
+        /// <summary>Clears the selection of the table's rows.</summary>
         public void DeselectItems()
         {
             if (ServerList != null && ServerList.SelectedItems != null && ServerList.SelectedItems.Count == 1)
