@@ -46,12 +46,10 @@ namespace FenroZo.Windows
 				Show();
 				WindowState = WindowState.Normal;
 				Focus();
-				return;
 			}));
 			CStrip.Items.Add(MStrip.Create("Website", "world", () =>
 			{
 				Process.Start(Configuration.WebsiteLink);
-				return;
 			}));
 			CStrip.Items.Add(MStrip.Create("Settings", "cog", () =>
 			{
@@ -59,7 +57,6 @@ namespace FenroZo.Windows
 				WindowState = WindowState.Normal;
 				Focus();
 				CHelper.Show("Settings");
-				return;
 			}));
 			CStrip.Items.Add(MStrip.Create("Help", "help", () =>
 			{
@@ -67,7 +64,6 @@ namespace FenroZo.Windows
 				WindowState = WindowState.Normal;
 				Focus();
 				CHelper.Show("Help");
-				return;
 			}));
 			CStrip.Items.Add(MStrip.Create("Exit", "door_open", () =>
 			{
@@ -79,7 +75,6 @@ namespace FenroZo.Windows
 				}
 
 				Close();
-				return;
 			}));
 
 			NIcon = new NotifyIcon();
@@ -95,7 +90,6 @@ namespace FenroZo.Windows
 					WindowState = WindowState.Normal;
 					Focus();
 				}
-				return;
 			};
 
 			OpenVpn.OnAuthFail += () =>
@@ -103,41 +97,35 @@ namespace FenroZo.Windows
 				NIcon.Icon = global::Content.Get<Drawing.Icon>("disconected");
 				NIcon.ShowBalloonTip(1000, "Error", "Connection failed, invalid login credentials.\nTip: Username and password are both case sensitive.", ToolTipIcon.Error);
 				NIcon.Text = "Disconnected";
-				return;
 			};
 			OpenVpn.OnConnected += () =>
 			{
 				NIcon.Icon = global::Content.Get<Drawing.Icon>("connected");
 				NIcon.ShowBalloonTip(1000, "Info", "Connected successfuly.", ToolTipIcon.Info);
 				NIcon.Text = "Connected to: " + OpenVpn.ConnectedServer.Name;
-				return;
 			};
 			OpenVpn.OnConnecting += () =>
 			{
 				NIcon.Icon = global::Content.Get<Drawing.Icon>("connecting1");
 				NIcon.ShowBalloonTip(1000, "Info", "Connecting to: " + OpenVpn.ConnectedServer.Name, ToolTipIcon.Info);
-				return;
 			};
 			OpenVpn.OnDisconnect += () =>
 			{
 				NIcon.Icon = global::Content.Get<Drawing.Icon>("disconected");
 				NIcon.ShowBalloonTip(1000, "Info", "You have disconnected from VPN.", ToolTipIcon.Info);
 				NIcon.Text = "Disconnected";
-				return;
 			};
 			OpenVpn.OnTapFail += () =>
 			{
 				NIcon.Icon = global::Content.Get<Drawing.Icon>("disconected");
 				NIcon.ShowBalloonTip(1000, "Error", "There appears to be a problem with TAP driver, please restart your computer.", ToolTipIcon.Error);
 				NIcon.Text = "Disconnected";
-				return;
 			};
 			OpenVpn.OnServerFail += () =>
 			{
 				NIcon.Icon = global::Content.Get<Drawing.Icon>("disconected");
 				NIcon.ShowBalloonTip(1000, "Whoops", "There was error while connecting to vpn server...", ToolTipIcon.Error);
 				NIcon.Text = "Disconnected";
-				return;
 			};
 
 			// The "minimized" setting only minimizes the window. It does not hide it, so the
@@ -180,11 +168,8 @@ namespace FenroZo.Windows
 							{
 								Process.Start(Link.AbsoluteUri);
 							}
-							return;
 						};
-						return;
 					}));
-					return;
 				}));
 			}
 
@@ -193,13 +178,11 @@ namespace FenroZo.Windows
 			CHelper = new UserControlHandler(this, MainGrid);
 			CHelper.OnMain += () =>
 			{
-				Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { BackButton.Visibility = Visibility.Hidden; return; }));
-				return;
+				Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { BackButton.Visibility = Visibility.Hidden; }));
 			};
 			CHelper.OnOther += () =>
 			{
-				Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { BackButton.Visibility = Visibility.Visible; return; }));
-				return;
+				Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { BackButton.Visibility = Visibility.Visible; }));
 			};
 			CHelper.OnCreate += (Control) =>
 			{
@@ -225,7 +208,7 @@ namespace FenroZo.Windows
 
 			// When loading finishes later, OnLoaded(true) runs, which shows Login without the
 			// immediate flag. The OnContentRendered path passes false instead.
-			Coordinator.EOnLoadingDone += () => { OnLoaded(true); return; };
+			Coordinator.EOnLoadingDone += () => { OnLoaded(true); };
 		}
 
 		protected override void OnContentRendered(EventArgs e)
@@ -247,7 +230,6 @@ namespace FenroZo.Windows
 						Process.Start(Configuration.AppDataUpdate);
 					}
 				}
-				return;
 			}));
 
 			// While loading is still running, the Loading screen becomes main. Otherwise OnLoaded
@@ -270,7 +252,6 @@ namespace FenroZo.Windows
 			{
 				EOnContentRender();
 			}
-			return;
 		}
 
 		public void OnLoaded(bool Animate = false)
@@ -297,8 +278,7 @@ namespace FenroZo.Windows
 				// Every later web request then goes through this WebProxy.
 				if (Proxy != null)
 				{
-					WebProxy WebPx = new WebProxy(string.Format(@"http://{0}:{1}/", Proxy.Address, 80));
-					Configuration.WebProxy = WebPx;
+					Configuration.WebProxy = new WebProxy(string.Format(@"http://{0}:{1}/", Proxy.Address, 80));
 				}
 			}
 
@@ -336,7 +316,6 @@ namespace FenroZo.Windows
 								Instance.NIcon.Icon = global::Content.Get<Drawing.Icon>("disconected");
 								Instance.NIcon.ShowBalloonTip(1000, "Error", "Connection failed, invalid login credentials.\nTip: Username and password are both case sensitive.", ToolTipIcon.Error);
 								Instance.NIcon.Text = "Disconnected";
-								return;
 							}));
 
 							// This runs on the worker thread, not the dispatcher. The OnMain and
@@ -371,7 +350,6 @@ namespace FenroZo.Windows
 						// OnConnected handlers read its Name for the tray text.
 						OpenVpn.ConnectedServer = Server;
 						OpenVpn.Connect(OpenVpnHelper.GetUserDefinedOrAvailableProtocol(Server));
-						return;
 					}));
 				}
 				catch (Exception Ex)
@@ -395,31 +373,26 @@ namespace FenroZo.Windows
 			// closes the window and triggers Window_Closed.
 			Hide();
 			NIcon.ShowBalloonTip(1000, "Information", "Application is still running.", ToolTipIcon.Info);
-			return;
 		}
 
 		private void MinimizeButton_Click(object sender, RoutedEventArgs e)
 		{
 			WindowState = WindowState.Minimized;
-			return;
 		}
 
 		private void SettingsButton_Click(object sender, RoutedEventArgs e)
 		{
 			CHelper.Show("Settings");
-			return;
 		}
 
 		private void HelpButton_Click(object sender, RoutedEventArgs e)
 		{
 			CHelper.Show("Help");
-			return;
 		}
 
 		private void BackButton_Click(object sender, RoutedEventArgs e)
 		{
 			CHelper.ShowMain();
-			return;
 		}
 
 		private void Window_Closed(object sender, EventArgs e)
@@ -427,7 +400,6 @@ namespace FenroZo.Windows
 			// The tray icon is hidden first so it does not linger after the process shuts down.
 			NIcon.Visible = false;
 			Coordinator.TriggerShutDown();
-			return;
 		}
 
 		private void LayoutHeader_MouseDown(object sender, MouseButtonEventArgs e)
@@ -439,7 +411,6 @@ namespace FenroZo.Windows
 				CHelper.DragWaitHandle.Reset();
 				DragMove();
 			}
-			return;
 		}
 
 		private void LayoutHeader_MouseUp(object sender, MouseButtonEventArgs e)
@@ -448,7 +419,6 @@ namespace FenroZo.Windows
 			{
 				CHelper.DragWaitHandle.Set();
 			}
-			return;
 		}
 
 		public static void ShowPopUp()
@@ -464,9 +434,7 @@ namespace FenroZo.Windows
 					Instance.TrialPopup.Closed += (sender, e) =>
 					{
 						Instance.TrialPopup = null;
-						return;
 					};
-					return;
 				}));
 			}
 		}

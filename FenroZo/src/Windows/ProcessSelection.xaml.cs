@@ -97,7 +97,7 @@ namespace FenroZo.Windows
 
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
-			var Row = UiHelper.GetVisualParent<Microsoft.Windows.Controls.DataGridRow>(((Button)sender));
+			var Row = UiHelper.GetVisualParent<Microsoft.Windows.Controls.DataGridRow>((Button)sender);
 			if (Row != null)
 			{
 				Add((KeyValuePair<string, Proc>)Row.DataContext);

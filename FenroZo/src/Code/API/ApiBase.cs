@@ -22,8 +22,7 @@ namespace FenroZo.Code.API
     {
         public static T Create<T>() where T : Api, new()
         {
-            T a = new T();
-            return a;
+            return new T();
         }
 
         /// <summary>
@@ -150,8 +149,7 @@ namespace FenroZo.Code.API
                 Request.ProtocolVersion = HttpVersion.Version11;
 
                 // disable proxy, breaks things!
-                WebProxy NoProxy = null;
-                Request.Proxy = NoProxy;
+                Request.Proxy = null;
 
                 if(RequiresAuth && Login.Token != null)
                 {

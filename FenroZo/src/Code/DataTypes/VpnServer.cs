@@ -53,9 +53,9 @@ namespace FenroZo.Code.DataTypes
                 if (_ping > 0)
                     return $"{_ping}ms";
                 else if (_ping < 0)
-                    return $"Down";
+                    return "Down";
                 else
-                    return $"--";
+                    return "--";
             }
             set
             {

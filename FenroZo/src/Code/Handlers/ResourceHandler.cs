@@ -96,7 +96,6 @@ namespace FenroZo.Code.Handlers {
 						// folder.
 						byte[] Buffer = System.IO.File.ReadAllBytes(Configuration.Exe);
 						System.IO.File.WriteAllBytes(Configuration.AppDataExe, Buffer);
-						Buffer = null;
 					}
 					if (!Directory.Exists(Configuration.PathStartmenu + "\\LorbeRel")) {
 						Directory.CreateDirectory(Configuration.PathStartmenu + "\\LorbeRel");

@@ -127,8 +127,8 @@ namespace FenroZo.Code.Helpers
             Boolean enabled = false;
             var proc = new System.Diagnostics.Process();
             proc.StartInfo.WorkingDirectory = Configuration.OpenVPNDriver;
-            proc.StartInfo.FileName = (Configuration.OpenVPNDriver + "\\devcon.exe");
-            proc.StartInfo.Arguments = string.Format("status tap*");
+            proc.StartInfo.FileName = Configuration.OpenVPNDriver + "\\devcon.exe";
+            proc.StartInfo.Arguments = "status tap*";
             proc.StartInfo.CreateNoWindow = true;
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.RedirectStandardOutput = true;
@@ -186,7 +186,7 @@ namespace FenroZo.Code.Helpers
                 // This is reached only if a new DevConParameter value is added without a matching
                 // argument string.
                 default:
-                    throw new Exception($"DevCon parameter not implemented - {param.ToString()} ");
+                    throw new Exception($"DevCon parameter not implemented - {param} ");
             }
             proc.Start();
             // Standard output is read before WaitForExit for the same pipe-buffer reason. Standard

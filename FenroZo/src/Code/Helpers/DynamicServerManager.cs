@@ -913,8 +913,7 @@ namespace FenroZo.Code.Helpers
         /// </returns>
         private static IWebProxy GetEmptyProxy()
         {
-            IWebProxy proxy = null;
-            return proxy;
+            return null;
         }
 
         /// <summary>

@@ -16,8 +16,6 @@ namespace FenroZo.Code.Helpers
         {
             var pos = Log.Add(LogType.Debug, "Pinger::GetPing( !~Green~{0} , !~Green~Func , !~Green~Func )... ", address);
 
-            var pingWaiter = new System.Threading.AutoResetEvent(false);
-
             Ping pingSender = new Ping();
             // TTL 64 with DontFragment set, so a 64-byte payload must pass unfragmented.
             PingOptions options = new PingOptions(64, true);
@@ -59,7 +57,6 @@ namespace FenroZo.Code.Helpers
             if (result == 0L) result = 1L;
 
             pingSender.Dispose();
-            pingWaiter.Dispose();
 
             // A failure goes to fail where the caller gives one.
             if (result == -1L && fail != null)

@@ -33,7 +33,7 @@ namespace FenroZo.Code.Helpers
             switch (e.Mode)
             {
                 case PowerModes.Resume:
-                    Log.Add(FenroZo.Code.DataTypes.LogType.Info, "Computer is going into 'Resume' power mode..");
+                    Log.Add(LogType.Info, "Computer is going into 'Resume' power mode..");
 
                     //If we have disconnected it in suspend event, 
                     //reconnect it and continue where we left the process.
@@ -53,7 +53,7 @@ namespace FenroZo.Code.Helpers
                     break;
 
                 case PowerModes.Suspend:
-                    Log.Add(FenroZo.Code.DataTypes.LogType.Info, "Computer is going into 'Suspend' power mode..");
+                    Log.Add(LogType.Info, "Computer is going into 'Suspend' power mode..");
 
                     //Disconnect automatically if connected when OS goes into Sleeping mode
                     if (OpenVpn.Connected)

@@ -14,7 +14,7 @@ namespace FenroZo.Code.Helpers {
             DependencyObject Child = childObject as DependencyObject;
             while ((Child != null) && !(Child is T))
                 Child = VisualTreeHelper.GetParent(Child);
-            return (T)(object)Child;
+            return (T)Child;
         }
 
     }
