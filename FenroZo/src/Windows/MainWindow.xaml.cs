@@ -138,9 +138,9 @@ namespace FenroZo.Windows
 			if (!AdvIniParser.Get<bool>("news"))
 			{
 				NewsContainer.Visibility = Visibility.Hidden;
-				// The window shrinks by the 46-pixel height of NewsContainer so no empty strip is
-				// left at the bottom.
-				Height -= 46;
+				// The window shrinks by the height of NewsContainer so no empty strip is left at
+				// the bottom.
+				Height -= NewsContainer.Height;
 			}
 			else
 			{
@@ -187,9 +187,8 @@ namespace FenroZo.Windows
 			CHelper.OnCreate += (Control) =>
 			{
 				Control.VerticalAlignment = VerticalAlignment.Top;
-				// Every screen starts 69 pixels down so it sits below LayoutHeader, which is 69
-				// pixels tall.
-				Control.Margin = new Thickness(0, 69, 0, 0);
+				// Every screen starts as far down as LayoutHeader is tall, so it sits below it.
+				Control.Margin = new Thickness(0, LayoutHeader.Height, 0, 0);
 				return Control;
 			};
 
