@@ -23,7 +23,6 @@ namespace FenroZo.Windows.UserControls {
 		private ObservableCollection<Proc> ProcKillList = new ObservableCollection<Proc>();
 		private List<VpnServer> s = new List<VpnServer>();
 		private List<VpnServer> c = new List<VpnServer>();
-		private bool Initial = true;
 
 		public SettingsControl() {
 			InitializeComponent();
@@ -76,7 +75,6 @@ namespace FenroZo.Windows.UserControls {
 			if(ProcKillList.Count >= 1) {
 				NoItemsOverlay.Visibility = Visibility.Hidden;
 			}
-			Initial = false;
 
 
 			// Each box has its own helper, so one box's text never feeds the other's pattern

@@ -1,5 +1,0 @@
-#region
-
-using Newtonsoft.Json;
-
-#endregion
