@@ -155,10 +155,10 @@ namespace FenroZo.Windows.UserControls
 
             Code.Helpers.Threaded.Add(() =>
             {
-                var l = Code.API.ApiBase.Create<Code.API.Requests.ServerLoadApi>(Code.Handlers.OpenVpn.ConnectedServer.Address).GetData<Code.DataTypes.Api.ServerStat>(true);
-                if (l == null) return;
+                var stat = Code.API.ApiBase.Create<Code.API.Requests.ServerLoadApi>(Code.Handlers.OpenVpn.ConnectedServer.Address).GetData<Code.DataTypes.Api.ServerStat>(true);
+                if (stat == null) return;
 
-                Load = l.Percent;
+                Load = stat.Percent;
                 NotifyPropertyChanged("Load");
             });
 
@@ -178,12 +178,12 @@ namespace FenroZo.Windows.UserControls
                         return;
                     }
 
-                    var n = Code.API.ApiBase.Create<Code.API.Requests.UserAddressApi>().GetData<string>(true);
-                    if (n == null) return;
+                    var address = Code.API.ApiBase.Create<Code.API.Requests.UserAddressApi>().GetData<string>(true);
+                    if (address == null) return;
 
-                    if (n != IpData.OldIpAddress)
+                    if (address != IpData.OldIpAddress)
                     {
-                        Address = n;
+                        Address = address;
                         NotifyPropertyChanged("Address");
                     }
 

@@ -21,7 +21,7 @@ namespace FenroZo.Windows.UserControls {
 	public partial class SettingsControl : UserControl, INotifyPropertyChanged {
 		public event PropertyChangedEventHandler PropertyChanged;
 		private ObservableCollection<Proc> ProcKillList = new ObservableCollection<Proc>();
-		private List<VpnServer> s = new List<VpnServer>();
+		private List<VpnServer> AutoconnectServers = new List<VpnServer>();
 		private List<VpnServer> c = new List<VpnServer>();
 
 		public SettingsControl() {
@@ -29,23 +29,23 @@ namespace FenroZo.Windows.UserControls {
 
 			// A placeholder labelled "[no autoconnect]" always sits first; selecting it stores its
 			// address under "autoconnect".
-			s.Add(new VpnServer("", "[no autoconnect]", "", null, ProtocolSupport.TCP, null, false, false));
+			AutoconnectServers.Add(new VpnServer("", "[no autoconnect]", "", null, ProtocolSupport.TCP, null, false, false));
 			c.Add(new VpnServer("", "[none]", "", null, ProtocolSupport.TCP, null, false, false));
 			// The dynamic server list wins whenever it has any groups; the static list is only the
 			// fallback.
 			if(Configuration.ServersDynamic.Count == 0) {
 				foreach(ServerGroup serverGroup in Configuration.Servers) {
-					s.AddRange(serverGroup.Servers);
+					AutoconnectServers.AddRange(serverGroup.Servers);
 					c.AddRange(serverGroup.Servers);
 				}
 			}
 			else {
 				foreach(ServerGroup serverGroup in Configuration.ServersDynamic) {
-					s.AddRange(serverGroup.Servers);
+					AutoconnectServers.AddRange(serverGroup.Servers);
 					c.AddRange(serverGroup.Servers);
 				}
 			}
-			DefaultServer.ItemsSource = s;
+			DefaultServer.ItemsSource = AutoconnectServers;
 			// ProtoValues in the XAML binding resolves against this control through this
 			// DataContext.
 			DefaultProtocol.DataContext = this;
@@ -64,7 +64,7 @@ namespace FenroZo.Windows.UserControls {
 			// nothing matches; the catch logs it, and a failed server lookup also skips restoring
 			// the protocol.
 			try {
-				DefaultServer.SelectedItem = s.Where(x => x.Address == AdvIniParser.Get<string>("autoconnect")).First();
+				DefaultServer.SelectedItem = AutoconnectServers.Where(x => x.Address == AdvIniParser.Get<string>("autoconnect")).First();
 				DefaultProtocol.SelectedItem = ProtoValues.Where(x => x == AdvIniParser.Get<ProtocolSupport>("proto")).First();
 			} catch(Exception e) { Log.Exception(e); }
 

@@ -88,9 +88,9 @@ namespace FenroZo.Windows.UserControls.Peaces
                     {
                         if (ping == 0)
                         {
-                            Pinger.GetPing(s.Address, delegate(long sping)
+                            Pinger.GetPing(s.Address, delegate(long retryPing)
                             {
-                                s.Ping = (int) sping;
+                                s.Ping = (int) retryPing;
                             }, null);
                             return;
                         }
@@ -148,9 +148,9 @@ namespace FenroZo.Windows.UserControls.Peaces
                         {
                             if (ping == 0)
                             {
-                                Pinger.GetPing(server.Address, delegate(long sping)
+                                Pinger.GetPing(server.Address, delegate(long retryPing)
                                 {
-                                    server.Ping = (int) sping;
+                                    server.Ping = (int) retryPing;
                                 }, null);
                                 return;
                             }
